@@ -240,10 +240,11 @@ public class GameManager : MonoBehaviour {
         gui.nominal2_txt.text = nom;
         gui.nominal3_txt.text = nom;
         // Empty-column labels show the rank one below the base, since only that rank may open an
-        // empty column. Below an Ace this wraps to K. Example: base nominal 4 ("5") labels the
-        // columns "4".
+        // empty column. Below an Ace this wraps to K, and below a 2 it is the Ace. Example: base
+        // nominal 4 ("5") labels the columns "4".
         string nom2 = string.Empty;
-        if (base_card.nominal < 10 && base_card.nominal > 0) nom2 = "" + (base_card.nominal);
+        if (base_card.nominal < 10 && base_card.nominal > 1) nom2 = "" + (base_card.nominal);
+        if (base_card.nominal == 1) nom2 = "A";
         if (base_card.nominal == 0) nom2 = "K";
         if (base_card.nominal == 10) nom2 = "10";
         if (base_card.nominal == 11) nom2 = "J";
@@ -261,8 +262,8 @@ public class GameManager : MonoBehaviour {
 
     /// <summary>
     /// Same level_seed gives the same deal, so RestartLevel replays the layout. Each card is keyed
-    /// by a random int and read back in key order. Two equal keys from rnd.Next() would make
-    /// SortedList.Add throw, so the deal relies on 52 draws never repeating.
+    /// by a random int and read back in key order. A repeated key is drawn again, since
+    /// SortedList.Add throws on equal keys.
     /// </summary>
     private void MixCards()
     {
@@ -270,7 +271,9 @@ public class GameManager : MonoBehaviour {
         SortedList<int, Card> sort_dict = new SortedList<int, Card>();
         foreach (Card c in cards_deck)
         {
-            sort_dict.Add(rnd.Next(), c);
+            int key;
+            do key = rnd.Next(); while (sort_dict.ContainsKey(key));
+            sort_dict.Add(key, c);
         }
         cards_deck.Clear();
         for (int i = 0; i < sort_dict.Count; i++)
@@ -750,8 +753,10 @@ public class GameManager : MonoBehaviour {
                 // back from every pile.
                 if (tmp_deck.Count > 0)
                 {
-                    foreach (List<Card> l in reserved_deck)
+                    // Returned from pile 6 down to pile 0, so the stock order matches the deal.
+                    for (int i = 6; i >= 0; i--)
                     {
+                        List<Card> l = reserved_deck[i];
                         l[l.Count - 1].decked = true;
                         l[l.Count - 1].reserved = false;
                         l[l.Count - 1].ShowCard(false);
