@@ -366,24 +366,22 @@ public class GameManager : MonoBehaviour {
     /// </summary>
     private bool CheckColumn(List<Card> l)
     {
-        List<Card> temp_list = new List<Card>();
-        temp_list.AddRange(l);
-        for (int i = 0; i < temp_list.Count - 1; i++)
+        for (int i = 0; i < l.Count - 1; i++)
         {
-            if (temp_list[i].nominal - temp_list[i + 1].nominal == 1)
+            if (l[i].nominal - l[i + 1].nominal == 1)
             {
                 string t1 = string.Empty;
                 string t2 = string.Empty;
-                if (temp_list[i].suit == Card.Suits.Clubs || temp_list[i].suit == Card.Suits.Spades) t1 = "black"; else t1 = "red";
-                if (temp_list[i + 1].suit == Card.Suits.Clubs || temp_list[i + 1].suit == Card.Suits.Spades) t2 = "black"; else t2 = "red";
+                if (l[i].suit == Card.Suits.Clubs || l[i].suit == Card.Suits.Spades) t1 = "black"; else t1 = "red";
+                if (l[i + 1].suit == Card.Suits.Clubs || l[i + 1].suit == Card.Suits.Spades) t2 = "black"; else t2 = "red";
                 if (t1 == t2) return false;
             }
-            else if (temp_list[i].nominal == 0 && temp_list[i + 1].nominal == 12)
+            else if (l[i].nominal == 0 && l[i + 1].nominal == 12)
             {
                 string t1 = string.Empty;
                 string t2 = string.Empty;
-                if (temp_list[i].suit == Card.Suits.Clubs || temp_list[i].suit == Card.Suits.Spades) t1 = "black"; else t1 = "red";
-                if (temp_list[i + 1].suit == Card.Suits.Clubs || temp_list[i + 1].suit == Card.Suits.Spades) t2 = "black"; else t2 = "red";
+                if (l[i].suit == Card.Suits.Clubs || l[i].suit == Card.Suits.Spades) t1 = "black"; else t1 = "red";
+                if (l[i + 1].suit == Card.Suits.Clubs || l[i + 1].suit == Card.Suits.Spades) t2 = "black"; else t2 = "red";
                 if (t1 == t2) return false;
             }
             else return false;
