@@ -203,11 +203,9 @@ public class GameManager : MonoBehaviour {
             tmp_deck.Remove(tmp_deck[tmp_deck.Count - 1]);
         }
         column = 0;
-        List<Card> temp_deck = new List<Card>();
-        temp_deck.AddRange(tmp_deck);
         // The 17 cards left are marked as still in the stock. column and row are only set to their
         // index here.
-        foreach (Card c in temp_deck)
+        foreach (Card c in tmp_deck)
         {
             c.decked = true;
             c.column = column;
