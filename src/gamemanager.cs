@@ -145,15 +145,15 @@ public class GameManager : MonoBehaviour {
 
         if (cards_container != null) Destroy(cards_container);
         cards_container = new GameObject();
-        int layer_posiotion = 0;
+        int layer_position = 0;
         for (int suit = 0; suit < 4; suit++)
         {
             for (int i = 0; i < 13; i++)
             {
                 Card card_temp = Instantiate(card_pref);
-                card_temp.SetParameters(i, (Card.Suits)suit, false, layer_posiotion);
+                card_temp.SetParameters(i, (Card.Suits)suit, false, layer_position);
                 card_temp.transform.parent = cards_container.transform;
-                layer_posiotion += 2;
+                layer_position += 2;
                 cards_deck.Add(card_temp);
                 card_temp.ShowCard(false);
             }
