@@ -651,7 +651,7 @@ public class GameManager : MonoBehaviour {
     void Update()
     {
         // Any change of aspect ratio, such as a device rotation, redoes the camera layout.
-        float aspect_ratio_temp = (float)Screen.width / (float)Screen.height;
+        float aspect_ratio_temp = (float)Screen.width / Screen.height;
         if (aspect_ratio != aspect_ratio_temp) ResolutionChange();
         if (move)
         {
@@ -1095,7 +1095,7 @@ public class GameManager : MonoBehaviour {
     /// </summary>
     private void ResolutionChange()
     {
-        aspect_ratio = (float)Screen.width / (float)Screen.height;
+        aspect_ratio = (float)Screen.width / Screen.height;
         if (aspect_ratio >= 1f)
         {
             cam.orthographicSize = 32f;
