@@ -600,7 +600,7 @@ public class GameManager : MonoBehaviour {
                             // lets an Ace follow a King.
                             if (temp_card.nominal - rm_list[remove_deck][rm_list[remove_deck].Count - 1].nominal == 1 || temp_card.nominal - rm_list[remove_deck][rm_list[remove_deck].Count - 1].nominal == -12)
                             {
-                                if (temp_card.suit == (rm_list[remove_deck][rm_list[remove_deck].Count - 1].suit))
+                                if (temp_card.suit == rm_list[remove_deck][rm_list[remove_deck].Count - 1].suit)
                                 {
                                     card_steps.Push(temp_card);
                                     column_steps.Push(temp_card.column);
@@ -883,7 +883,7 @@ public class GameManager : MonoBehaviour {
                             {
                                 // Only the last card of a column can go to a foundation, matching
                                 // the one-card rule in DropColumn.
-                                if (c.suit == (l[l.Count - 1].suit) && c.row == columns[c.column].Count - 1)
+                                if (c.suit == l[l.Count - 1].suit && c.row == columns[c.column].Count - 1)
                                 {
                                     hint1[awailable_steps] = c;
                                     hint2[awailable_steps] = l[l.Count - 1];
@@ -940,7 +940,7 @@ public class GameManager : MonoBehaviour {
                             {
                                 if (c.nominal - l[l.Count - 1].nominal == 1 || c.nominal - l[l.Count - 1].nominal == -12)
                                 {
-                                    if (c.suit == (l[l.Count - 1].suit))
+                                    if (c.suit == l[l.Count - 1].suit)
                                     {
                                         hint1[awailable_steps] = c;
                                         hint2[awailable_steps] = l[l.Count - 1];
