@@ -685,8 +685,7 @@ public class GameManager : MonoBehaviour {
         FXManager.Instance.PlaySound("click");
         if (card_steps.Count > 0)
         {
-            // This local hides the temp_card field, so undoing never touches an ongoing drag.
-            Card temp_card = card_steps.Pop();
+            Card step_card = card_steps.Pop();
             int col = column_steps.Pop();
             bool undeck = undecked_steps.Pop();
             bool remove_step = remove_steps.Pop();
@@ -695,45 +694,45 @@ public class GameManager : MonoBehaviour {
             {
                 if (undeck)
                 {
-                    temp_card.reserved = true;
+                    step_card.reserved = true;
                     if (remove_step)
                     {
-                        temp_card.removed = false;
+                        step_card.removed = false;
                         List<Card>[] rm_list = new List<Card>[4] { rm_deck1, rm_deck2, rm_deck3, rm_deck4 };
-                        // temp_card.column holds the foundation index at this point, set when the
+                        // step_card.column holds the foundation index at this point, set when the
                         // card was removed to it.
-                        rm_list[temp_card.column].Remove(temp_card);
-                        temp_card.column = col;
-                        reserved_deck[col].Add(temp_card);
-                        temp_card.row = reserved_deck[col].Count;
+                        rm_list[step_card.column].Remove(step_card);
+                        step_card.column = col;
+                        reserved_deck[col].Add(step_card);
+                        step_card.row = reserved_deck[col].Count;
                     }
                     else
                     {
                         // A reserve card is always moved alone, so removing just it from the
                         // column is enough.
-                        columns[temp_card.column].Remove(temp_card);
-                        temp_card.column = col;
-                        reserved_deck[col].Add(temp_card);
-                        temp_card.row = reserved_deck[col].Count;
+                        columns[step_card.column].Remove(step_card);
+                        step_card.column = col;
+                        reserved_deck[col].Add(step_card);
+                        step_card.row = reserved_deck[col].Count;
                     }
                 }
                 else
                 {
                     if (remove_step)
                     {
-                        temp_card.removed = false;
+                        step_card.removed = false;
                         List<Card>[] rm_list = new List<Card>[4] { rm_deck1, rm_deck2, rm_deck3, rm_deck4 };
-                        rm_list[temp_card.column].Remove(temp_card);
-                        temp_card.column = col;
-                        temp_card.row = columns[col].Count;
-                        columns[col].Add(temp_card);
+                        rm_list[step_card.column].Remove(step_card);
+                        step_card.column = col;
+                        step_card.row = columns[col].Count;
+                        columns[col].Add(step_card);
                     }
                     else
                     {
                         // Takes the card and everything under it back to the source column. The
                         // run moved as one unit, so its rows are still contiguous.
-                        List<Card> temp = columns[temp_card.column].GetRange(temp_card.row, columns[temp_card.column].Count - temp_card.row);
-                        columns[temp_card.column].RemoveRange(temp_card.row, columns[temp_card.column].Count - temp_card.row);
+                        List<Card> temp = columns[step_card.column].GetRange(step_card.row, columns[step_card.column].Count - step_card.row);
+                        columns[step_card.column].RemoveRange(step_card.row, columns[step_card.column].Count - step_card.row);
                         for (int i = 0; i < temp.Count; i++)
                         {
                             temp[i].column = col;
