@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// One test a job of the game, as a player runs it from the start.
+// The game played from the start, as a player plays it.
 public class JobTests : Play
 {
     [Fact]

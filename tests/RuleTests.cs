@@ -1,6 +1,6 @@
 using Xunit;
 
-// The rules that the drags rest on, and the slips mended in gamemanager.cs.
+// The rules that the drags, the deal and undo rest on.
 public class RuleTests : Play
 {
     [Fact]
